@@ -125,7 +125,7 @@ else if (selectedNodes.Count() > 2)
 
 		// Handle input.
 		if (Input.GetMouseButtonDown(0))
-			tappedNode = board.GetClosestNodeToPoint( mousePosition, selectionRange );
+			tappedNode = board.GetClosestNodeToPoint( mousePosition, selectionRange, null, true );
 		else if (Input.GetMouseButton(0))
 		{
 			// Select / deselect nodes.

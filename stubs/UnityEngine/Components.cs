@@ -171,7 +171,7 @@ namespace UnityEngine {
     public static int targetFrameRate;
 
     internal static void Log(string message, string stackTrace, LogType type) {
-      Console.WriteLine(type == LogType.Log ? message : type + ": " + message);
+      Console.WriteLine(type == LogType.Log ? message : type + ": " + message + stackTrace);
       logMessageReceived?.Invoke(message, stackTrace, type);
     }
 

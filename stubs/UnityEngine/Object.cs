@@ -48,7 +48,7 @@ namespace UnityEngine {
     public Transform transform { get; }
     public GameObject gameObject => this;
     public bool activeSelf => active;
-    public bool activeInHierarchy => active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
+    public bool activeInHierarchy => active && (transform?.parent == null || transform.parent.gameObject.activeInHierarchy);
 
     public GameObject(string name, params Type[] types) {
       this.name = name;
@@ -143,6 +143,8 @@ namespace UnityEngine {
   public static class Engine {
     internal static readonly List<GameObject> objects = new List<GameObject>();
     internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
+
+    public static IEnumerable<GameObject> Objects => objects;
 
     public static void Frame() {
       Time.time += Time.deltaTime;
