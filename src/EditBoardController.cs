@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using LibMeow;
 using UnityEngine.Events;
@@ -52,6 +53,53 @@ public class EditBoardController : MonoBehaviour {
     onDisable.Invoke();
   }
 
+  private void Update() {
+    Vector2 mousePosition = board.GetMousePosition();
+
+    // Left button: select and move nodes.
+    if (Input.GetMouseButtonDown(0)) {
+      Node node = board.GetClosestNodeToPoint(mousePosition, selectionRange, null, true);
+      if (node == null) {
+        ClearSelection();
+      } else if (!selectedNodes.Contains(node)) {
+        selectedNodes.Add(node);
+        node.Select();
+      }
+      selectionOffset = mousePosition;
+    } else if (Input.GetMouseButton(0) && selectedNodes.Count > 0 && mousePosition != selectionOffset) {
+      // The selection follows the pointer by how far it moved since the last frame.
+      Vector2 delta = mousePosition - selectionOffset;
+      foreach (Node node in selectedNodes) {
+        node.transform.localPosition += (Vector3)delta;
+      }
+      selectionOffset = mousePosition;
+      board.UpdateConnections();
+      isDirty = true;
+    }
+
+    // Right button: link or unlink two nodes.
+    if (Input.GetMouseButtonDown(1)) {
+      startConnection = board.GetClosestNodeToPoint(mousePosition, selectionRange, null, true);
+    } else if (Input.GetMouseButton(1) && startConnection != null) {
+      previewLine.gameObject.SetActive(true);
+      previewLine.SetPosition(0, startConnection.transform.position);
+      previewLine.SetPosition(1, mousePosition);
+    } else if (Input.GetMouseButtonUp(1) && startConnection != null) {
+      Node endConnection = board.GetClosestNodeToPoint(mousePosition, selectionRange, null, true);
+      if (endConnection != null && endConnection != startConnection) {
+        if (board.AreNodesConnected(startConnection, endConnection)) {
+          board.Disconnect(startConnection, endConnection);
+        } else {
+          board.Connect(startConnection, endConnection);
+        }
+        board.UpdateConnections();
+        isDirty = true;
+      }
+      startConnection = null;
+      previewLine.gameObject.SetActive(false);
+    }
+  }
+
   #endregion
 
   public void RefreshEditor() {
@@ -77,6 +125,32 @@ public class EditBoardController : MonoBehaviour {
   }
 
   public void SaveBoard() {
+    BoardPreset preset = board.LoadedPreset;
+    if (preset == null) {
+      preset = ScriptableObject.CreateInstance<BoardPreset>();
+      preset.name = "Board " + (GameManager.Instance.CurrentPack.Count + 1);
+      GameManager.Instance.CurrentPack.Add(preset);
+    }
+
+    // Ids are handed out again in board order, so every node has its own and the preset loads back.
+    int id = 1;
+    foreach (Node node in board.Nodes) {
+      node.Id = id++;
+    }
+    preset.Nodes = board.Nodes.Select(node => new BoardPreset.NodeData {
+      Id = node.Id,
+      Value = node.Value,
+      X = node.transform.localPosition.x,
+      Y = node.transform.localPosition.y,
+      ChainId = node.ChainId
+    }).ToList();
+    preset.Connections = board.Connections.Select(c => new BoardPreset.ConnectionData { A = c.NodeA.Id, B = c.NodeB.Id }).ToList();
+
+    if (board.LoadedPreset == null) {
+      ClearSelection();
+      GameManager.Instance.LoadBoard(GameManager.Instance.CurrentPack.Count - 1, true);
+    }
+    isDirty = false;
   }
 
   public void NewBoard() {
