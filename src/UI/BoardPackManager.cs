@@ -47,22 +47,40 @@ namespace UI
 
 		public void DecrementBoardIndex(BoardPresetPreview preview)
 		{
+			MoveBoard( preview.Preset, currentPack.Presets.IndexOf( preview.Preset ) - 1 );
 		}
 
 		public void IncrementBoardIndex(BoardPresetPreview preview)
 		{
+			MoveBoard( preview.Preset, currentPack.Presets.IndexOf( preview.Preset ) + 1 );
 		}
 
 		public void ChangeBoardIndex(BoardPresetPreview preview)
 		{
+			MoveBoard( preview.Preset, preview.Index );
+		}
+
+		private void MoveBoard(BoardPreset preset, int index)
+		{
+			// Kept within the pack, so a move past either end leaves the board at that end.
+			index = Mathf.Clamp( index, 0, currentPack.Count - 1 );
+			currentPack.Remove( preset );
+			currentPack.Insert( index, preset );
+			Refresh();
 		}
 
 		public void AddBoard()
 		{
+			BoardPreset preset = ScriptableObject.CreateInstance<BoardPreset>();
+			preset.name = "Board " + (currentPack.Count + 1);
+			currentPack.Add( preset );
+			Refresh();
 		}
 
 		public void RemoveBoard(GameObject go)
 		{
+			currentPack.Remove( go.GetComponent<BoardPresetPreview>().Preset );
+			Refresh();
 		}
 
 		public void LoadBoard(GameObject go)
@@ -82,6 +100,23 @@ namespace UI
 
 		public void RebuildThumbnails()
 		{
+			Board board = GameManager.Instance.Board;
+			BoardPreset loadedPreset = board.LoadedPreset;
+			Camera camera = Camera.main;
+
+			foreach (BoardPreset preset in currentPack)
+			{
+				board.Load( preset, true );
+				RenderTexture texture = new RenderTexture( Screen.width / 4, Screen.height / 4, 24 );
+				camera.targetTexture = texture;
+				camera.Render();
+				camera.targetTexture = null;
+				preset.Thumbnail = texture;
+			}
+
+			if (loadedPreset != null)
+				board.Load( loadedPreset, true );
+			Refresh();
 		}
 	}
 }

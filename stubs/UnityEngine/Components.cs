@@ -60,6 +60,7 @@ namespace UnityEngine {
 
     public bool orthographic = true;
     public float orthographicSize = 5f;
+    public RenderTexture targetTexture;
 
     public Camera() { all.Add(this); }
 
@@ -76,6 +77,11 @@ namespace UnityEngine {
       Vector3 p = transform.position;
       return new Vector3((world.x - p.x) / unit + Screen.width * 0.5f, (world.y - p.y) / unit + Screen.height * 0.5f, world.z - p.z);
     }
+
+    /// <summary>
+    /// Nothing is drawn: the target texture stays blank.
+    /// </summary>
+    public void Render() { }
   }
 
   public class Renderer : Component { }
@@ -121,6 +127,13 @@ namespace UnityEngine {
   public class Texture : Object {
     public virtual int width { get; set; }
     public virtual int height { get; set; }
+  }
+
+  public class RenderTexture : Texture {
+    public RenderTexture(int width, int height, int depth) {
+      this.width = width;
+      this.height = height;
+    }
   }
 
   public static class Screen {
