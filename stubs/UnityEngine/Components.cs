@@ -184,7 +184,7 @@ namespace UnityEngine {
     public static int targetFrameRate;
 
     internal static void Log(string message, string stackTrace, LogType type) {
-      Console.WriteLine(type == LogType.Log ? message : type + ": " + message + stackTrace);
+      Console.WriteLine(type == LogType.Log ? message : type + ": " + message + (string.IsNullOrEmpty(stackTrace) ? "" : "\n" + stackTrace));
       logMessageReceived?.Invoke(message, stackTrace, type);
     }
 
