@@ -47,8 +47,6 @@ namespace UnityEngine {
       parentTransform.children.Remove(this);
       parentTransform.children.Add(this);
     }
-
-    public int GetSiblingIndex() => parentTransform == null ? 0 : parentTransform.children.IndexOf(this);
   }
 
   public class RectTransform : Transform {
@@ -58,7 +56,6 @@ namespace UnityEngine {
   public class Camera : Behaviour {
     internal static readonly List<Camera> all = new List<Camera>();
 
-    public bool orthographic = true;
     public float orthographicSize = 5f;
     public RenderTexture targetTexture;
 
@@ -110,10 +107,9 @@ namespace UnityEngine {
   }
 
   public class Animator : Behaviour {
-    public string lastTrigger;
-    public void SetTrigger(string name) => lastTrigger = name;
+    public void SetTrigger(string name) { }
     public void StopPlayback() { }
-    public void Rebind() => lastTrigger = null;
+    public void Rebind() { }
   }
 
   public class CanvasGroup : Component {
@@ -125,8 +121,8 @@ namespace UnityEngine {
   }
 
   public class Texture : Object {
-    public virtual int width { get; set; }
-    public virtual int height { get; set; }
+    public int width { get; set; }
+    public int height { get; set; }
   }
 
   public class RenderTexture : Texture {

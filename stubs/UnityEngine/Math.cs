@@ -23,9 +23,7 @@ namespace UnityEngine {
 
     public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
     public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
-    public static Vector2 operator -(Vector2 a) => new Vector2(-a.x, -a.y);
     public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
-    public static Vector2 operator *(float d, Vector2 a) => a * d;
     public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
     public static bool operator ==(Vector2 a, Vector2 b) => (a - b).magnitude < 1e-5f;
     public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
@@ -125,7 +123,6 @@ namespace UnityEngine {
     public static void InitState(int seed) => source = new System.Random(seed);
     public static float value => (float)source.NextDouble();
     public static int Range(int min, int max) => max > min ? source.Next(min, max) : min;
-    public static float Range(float min, float max) => min + (max - min) * value;
   }
 
   [Serializable]
