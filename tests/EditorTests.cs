@@ -15,6 +15,8 @@ public class EditorTests {
 
   [Fact]
   public void EditShowsChainIdsWithTheEditorPaletteAndPlayLeavesIt() {
+    Assert.Contains("events: Generate cannot be clicked", game.Execute("click Generate"));
+    Assert.Equal("1 Start", board.LoadedPreset.name);
     string screen = game.Execute("click Edit");
     Assert.Contains("node (-2, 0) value 2 chain 1", screen);
     Assert.True(Object.FindObjectOfType<ColorScheme>().UseEditorPreset);
@@ -119,5 +121,7 @@ public class EditorTests {
       generator.Generate();
       Assert.Equal(first, Nodes(game.Screen()));
     }
+    Assert.StartsWith("#1 \"1 Start\"", game.Execute("click Play"));
+    Assert.DoesNotContain(logs, l => l.Contains("Exception"));
   }
 }

@@ -14,6 +14,7 @@ public class PackTests {
 
   [Fact]
   public void TheListShowsEveryBoardAndHighlightsTheLoadedOne() {
+    Assert.Contains("events: row 0 cannot be clicked", game.Execute("row 0 load"));
     Assert.Equal(new[] {
       "row \"1 Start\" index 0 highlighted thumbnail none",
       "row \"2 Ladder\" index 1 thumbnail none",
