@@ -232,6 +232,7 @@ public class BoardGenerator : MonoBehaviour
                 stranded.Remove(strandNode);
                 break;
             }
+            if (stranded.Remove(strandNode)) stranded.Add(strandNode);
         }
 
         // Apply chain ids to nodes
@@ -328,9 +329,7 @@ public class BoardGenerator : MonoBehaviour
         Util.LineIntersectionPoint(p1, p2, node.transform.position, (Vector2)node.transform.position + perp, out pointOnLine);
         Vector2 dist = pointOnLine - (Vector2)node.transform.position;
         bool onLine = Util.IsPointOnLine(p1, p2, pointOnLine, 0.9999999f);
-        // This compares a distance against the radius squared; the two agree only for a radius of
-        // 1.
-        bool withinRadius = dist.magnitude < minConnectionRadius * minConnectionRadius;
+        bool withinRadius = dist.magnitude < minConnectionRadius;
         bool result = onLine && withinRadius;
 
         if (visualizeGeneration) //DEBUG

@@ -91,10 +91,9 @@ public class GameManager : Singleton<GameManager> {
       currentBoardIndex = i;
       OnPuzzleLoaded.Invoke(currentBoardIndex);
     } else {
-      // On fallback, currentBoardIndex still becomes i rather than 0, so later next and previous
-      // moves start from i.
+      // On fallback, currentBoardIndex becomes 0, the board shown.
       board.Load(packs[0][0], immediate);
-      currentBoardIndex = i;
+      currentBoardIndex = 0;
       OnPuzzleLoaded.Invoke(currentBoardIndex);
     }
   }

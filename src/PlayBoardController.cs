@@ -76,8 +76,8 @@ public class PlayBoardController : MonoBehaviour {
 			Vector2 lastNodeToMouse = mousePosition - (Vector2) lastSelectedNode.transform.position;
 			List<Node> connectedNodes	= board.FindConnectedNodes( lastSelectedNode, true );
 			Node closestNode = null;
-			// Starting at -1 means any neighbour wins the first comparison, so closestNode is only
-			// null here when there are no neighbours.
+			// Starting at -1 means a neighbour wins the first comparison unless the cursor points
+			// exactly away from it, so closestNode is null here then and when there are no neighbours.
 			float peakDot = -1f;
 			foreach (Node node in connectedNodes)
 			{
@@ -91,8 +91,8 @@ public class PlayBoardController : MonoBehaviour {
 				}
 			}
 
-			// Ignore this if the closest node has been cleared.
-			if (closestNode.IsCleared)
+			// Ignore this if there is no closest node or it has been cleared.
+			if (closestNode == null || closestNode.IsCleared)
 				closestNode = null;
 
 // Reject the node if going backwards.
@@ -484,8 +484,9 @@ else if (tappedNode != null)
 	public void ShowHint()
 	{
 		List<Node> chain = GetUnclearedChain();
-		// GetUnclearedChain returns null when every chain is cleared, and chain[0] then throws, so
-		// this must only run while something is left.
+		// GetUnclearedChain returns null when every chain is cleared, and then there is no hint.
+		if (chain == null)
+			return;
 		int chainSum = GetChainSum( chain[0] );
 
 		// nodeA is random and its neighbours are shuffled, so the same board can give different

@@ -38,7 +38,7 @@ public class PuzzleSelector : MonoBehaviour {
 		int index = 0;
 
 		// Bad input.
-		if (!int.TryParse( puzzleNumber.text, out index ))
+		if (!int.TryParse( puzzleNumber.text.TrimStart( '#' ), out index ))
 		{
 			puzzleNumber.text = string.Format("#{0}", boardIndex + 1);
 			return;

@@ -106,7 +106,7 @@ public class EditorTests {
     game.Execute("click Edit");
     game.Execute("click Generate");
     Assert.StartsWith("Puzzle Seed:", logs.Last());
-    for (int seed = 0; seed < 40; seed++) {
+    foreach (int seed in Enumerable.Range(0, 40).Append(791)) {
       typeof(BoardGenerator).GetField("seed", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(generator, seed);
       generator.Generate();
       Assert.Equal("Puzzle Seed:" + seed, logs.Last());

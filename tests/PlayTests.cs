@@ -39,6 +39,9 @@ public class PlayTests {
   public void EquationFollowsTheDragAndSteppingBackDeselects() {
     Press(-2, 0);
     Assert.Equal("2+", Get<Text>("Equation").text);
+    Press(-3, 0, false);
+    Assert.Contains("events: bad chain", game.Screen());
+    Press(-2, 0);
     Press(0, 0);
     Assert.Equal("2+3=", Get<Text>("Equation").text);
     Press(2, 0);
@@ -122,6 +125,12 @@ public class PlayTests {
     Assert.Equal(2, a.ChainId);
     Assert.Equal(2, b.ChainId);
     Assert.False(hinter.gameObject.activeSelf);
+
+    var logs = new System.Collections.Generic.List<string>();
+    Application.logMessageReceived += (message, stack, type) => logs.Add(message);
+    game.Execute("drag -2 -2 0 -2 2 -2");
+    game.Execute("click Hint");
+    Assert.Empty(logs);
   }
 
   [Fact]
@@ -138,7 +147,7 @@ public class PlayTests {
     Assert.StartsWith("#1 \"1 Start\"", game.Execute("type PuzzleNumber 1"));
     game.Execute("drag -2 0 0 0 2 0");
     Assert.StartsWith("#1 \"1 Start\"  stars 0/1", game.Execute("click Restart"));
-    Assert.StartsWith("#2", game.Execute("type PuzzleNumber 2"));
+    Assert.StartsWith("#2", game.Execute("type PuzzleNumber #2"));
     Assert.StartsWith("#1", game.Execute("click Previous"));
   }
 
