@@ -23,8 +23,8 @@ public class ColorFlipper : MonoBehaviour {
   /// first call through the first flag.
   /// </summary>
   private void OnEnable() {
-    ColorScheme mod = GameManager.Instance.GetComponent<ColorScheme>();
-    FlipColors(mod.GetColor(ColorSchemePreset.ColorType.Primary), mod.GetColor(ColorSchemePreset.ColorType.Secondary));
+    ColorScheme scheme = GameManager.Instance.GetComponent<ColorScheme>();
+    FlipColors(scheme.GetColor(ColorSchemePreset.ColorType.Primary), scheme.GetColor(ColorSchemePreset.ColorType.Secondary));
   }
 
   #endregion
@@ -34,18 +34,18 @@ public class ColorFlipper : MonoBehaviour {
   /// set both layers explicitly.
   /// </summary>
   public void FlipNew() {
-    ColorScheme mod = GameManager.Instance.GetComponent<ColorScheme>();
-    FlipColors(mod.GetColor(ColorSchemePreset.ColorType.Primary));
+    ColorScheme scheme = GameManager.Instance.GetComponent<ColorScheme>();
+    FlipColors(scheme.GetColor(ColorSchemePreset.ColorType.Primary));
   }
 
   public void FlipSecondary() {
-    ColorScheme mod = GameManager.Instance.GetComponent<ColorScheme>();
-    FlipColors(mod.GetColor(ColorSchemePreset.ColorType.Secondary), mod.GetColor(ColorSchemePreset.ColorType.Primary));
+    ColorScheme scheme = GameManager.Instance.GetComponent<ColorScheme>();
+    FlipColors(scheme.GetColor(ColorSchemePreset.ColorType.Secondary), scheme.GetColor(ColorSchemePreset.ColorType.Primary));
   }
 
   public void FlipPrimary() {
-    ColorScheme mod = GameManager.Instance.GetComponent<ColorScheme>();
-    FlipColors(mod.GetColor(ColorSchemePreset.ColorType.Primary), mod.GetColor(ColorSchemePreset.ColorType.Secondary));
+    ColorScheme scheme = GameManager.Instance.GetComponent<ColorScheme>();
+    FlipColors(scheme.GetColor(ColorSchemePreset.ColorType.Primary), scheme.GetColor(ColorSchemePreset.ColorType.Secondary));
   }
 
   public void FlipColors(Color newColor) {

@@ -60,8 +60,8 @@ public class ColorScheme : MonoBehaviour {
   private void Notify() {
     // Searches the whole scene on every change, so only active ColorSchemeGraphic objects are
     // refreshed. Inactive ones catch up in their own OnEnable.
-    foreach (ColorSchemeGraphic scheme in FindObjectsOfType<ColorSchemeGraphic>()) {
-      scheme.Refresh();
+    foreach (ColorSchemeGraphic graphic in FindObjectsOfType<ColorSchemeGraphic>()) {
+      graphic.Refresh();
     }
   }
 
