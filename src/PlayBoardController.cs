@@ -113,7 +113,7 @@ else if (selectedNodes.Count() > 2)
 				// past the chosen neighbour; e.g. cursor 0.5 away from a neighbour 2 away draws a
 				// quarter of the link.
 				float alpha = Mathf.Clamp01(lastNodeToMouse.magnitude / direction.magnitude);
-				Vector3 offset = (Vector3) (direction * alpha);
+				Vector3 offset = direction * alpha;
 
 				previewLine.gameObject.SetActive( true );
 				previewLine.SetPosition( 0, lastSelectedNode.transform.position );
@@ -542,13 +542,11 @@ else if (tappedNode != null)
 
 		while (time < hintDuration)
 		{
-			Vector3 pos = hinter.transform.position;
 			float t = hintCurve.Evaluate( time / hintDuration );
 			// Starts at a quarter of full size and grows with the curve, capped at full size.
 			float scale = Mathf.Clamp01( 0.25f + t );
 			hinter.transform.localScale = new Vector3( scale, scale, scale );
-			pos = Vector3.Lerp( nodeA.transform.position, nodeB.transform.position, t );
-			hinter.transform.position = pos;
+			hinter.transform.position = Vector3.Lerp( nodeA.transform.position, nodeB.transform.position, t );
 
 			time += Time.deltaTime;
 			yield return new WaitForEndOfFrame();
